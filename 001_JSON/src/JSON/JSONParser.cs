@@ -16,7 +16,7 @@ namespace Json
                     if (mark == ':')
                     {
                         mark = SqlAnalyzer.readSpecialChar(jsScript, startIndex, out startIndex);
-                        startIndex--;
+                        if (mark != '\0') startIndex--;
                         JSONObject obj = null;
                         if (mark == '[' || mark == '{')
                         {
@@ -51,7 +51,7 @@ namespace Json
                 do
                 {
                     mark = SqlAnalyzer.readSpecialChar(jsScript, startIndex, out startIndex);
-                    startIndex--;
+                    if (mark != '\0') startIndex--;
                     if (mark == '[' || mark == '{')
                     {
                         JSONObject obj = new JSONObject();

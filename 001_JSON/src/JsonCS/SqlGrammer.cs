@@ -451,7 +451,7 @@ namespace Json {
                 if ( isAggregateTemp ) isAggregate = true;
                 ch = readSpecialChar( sql, endIndex, out endIndex );
 
-                if ( ops.Contains( ch.ToString() ) ) {
+                if ( ops.Contains( ch.ToString() ) && !( ch == '*' && wordTemp.Length == 0 ) ) {
                     sb.Append( ch );
                 } else {
                     endIndex = endIndex - 1;
