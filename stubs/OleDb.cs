@@ -21,7 +21,8 @@ namespace System.Data.OleDb
         {
             ConnectionString = connectionString;
             Match m = Regex.Match(connectionString, @"Data Source=([^;]*)", RegexOptions.IgnoreCase);
-            conn = new SqliteConnection("Data Source=" + m.Groups[1].Value);
+            //Jet 允许在读的同时写入：WAL 模式下读不阻塞写
+            conn = new SqliteConnection("Data Source=" + m.Groups[1].Value + ";Journal Mode=WAL");
         }
 
         public string ConnectionString { get; set; }

@@ -737,7 +737,7 @@ namespace PriroTia
             conn.Close();
             //更新netFiles的值
             //写入文件时的最小id
-            object count = DataAccess.ExecuteScalar("select min(id) from PathAndFile" + (beforeMaxFileId == null ? "" : " where id>" + beforeMaxFileId));
+            object count = DataAccess.ExecuteScalar("select min(id) from PathAndFile" + (beforeMaxFileId is DBNull ? "" : " where id>" + beforeMaxFileId));
             object afterMaxFileId = DataAccess.ExecuteScalar("select max(id) from PathAndFile");
             int count2 = (int)afterMaxFileId - (int)count + 1;
             if (count2 == netFiles.Count)

@@ -19,7 +19,7 @@ namespace PriroTia
         {
             if (!IsResetPath)
             {
-                connString = string.Format(connString, realPath);
+                connString = "Provider=Microsoft.Jet.OleDb.4.0;Data Source=" + realPath;
                 IsResetPath = true;
             }
         }
