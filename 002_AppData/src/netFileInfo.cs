@@ -8,6 +8,9 @@ namespace PriroTia
             this.href = href;
             this.strSize = strSize;
             this.strUpdate = strUpdate;
+            this.isFileOrDir = !href.StartsWith("/u/");
+            int index = fileName.LastIndexOf('.');
+            this.fileExtName = !isFileOrDir ? "文件夹" : index >= 0 ? fileName.Substring(index).ToLower() : "";
         }
 
         int id = -1; //数据库中的id
@@ -107,6 +110,9 @@ namespace PriroTia
                 int ii = 2;
                 switch (fileExtName)
                 {
+                    case "文件夹":
+                        ii = 0;
+                        break;
                     case ".rar":
                     case ".zip":
                     case ".7z":
