@@ -11,7 +11,7 @@ namespace PriroTia
             set { index = value; }
         }
 
-        int size = 20;
+        int size;
         //每页的行数
         public int Size
         {
