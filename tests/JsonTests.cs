@@ -9,16 +9,37 @@ namespace PriroTia.Tests
         [Fact]
         public void ParseReadsObjectsArraysEscapesNumbersAndBareWords()
         {
-            JSONObject js = JSONParser.Parse("{\"a\":[1,[2,3],{'b':'x'}],\"s\":\"q\\\"\\n\\/\\u4e2d\",\"n\":-1.5,\"t\":true,\"z\":null,\"e\":[true]}");
+            JSONObject js = JSONParser.Parse("{\"a\":[1,[2,3],{'b':'x'}],\"s\":\"q\\\"\\n\\/\\u4e2d\",\"n\":-1.5,\"t\":true,\"z\":null,\"e\":[true],\"o\":{},\"f\":false}");
             Assert.Equal(3, js["a"].Length);
             Assert.Equal(1.0, js["a"]["0"].BaseValue);
             Assert.Equal(3.0, js["a"]["1"]["1"].BaseValue);
             Assert.Equal("x", js["a"]["2"]["b"].BaseValue);
             Assert.Equal("q\"\n/中", js["s"].BaseValue);
             Assert.Equal(-1.5, js["n"].BaseValue);
-            Assert.Null(js["t"].BaseValue);
+            Assert.Equal(true, js["t"].BaseValue);
+            Assert.Equal(false, js["f"].BaseValue);
             Assert.Null(js["z"].BaseValue);
             Assert.Equal(1, js["e"].Length);
+            Assert.Equal(0, js["o"].Length);
+            Assert.Equal(0, JSONParser.Parse("{}").Length);
+            Assert.Contains("\"t\":true,", js.ToJson(false));
+        }
+
+        [Fact]
+        public void NumbersReadAndWriteUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                JSONObject js = JSONParser.Parse("{\"n\":1.5}");
+                Assert.Equal(1.5, js["n"].BaseValue);
+                Assert.Equal("{\"n\":1.5}", js.ToJson(false));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -79,6 +100,8 @@ namespace PriroTia.Tests
             sa.Analysis("insert into t (a, b) values (1)");
             Assert.True(sa.HasError);
             Assert.Contains("(2:1)", sa.ErrorMsg);
+            sa.Analysis("insert into t values (1)");
+            Assert.True(sa.HasError);
         }
 
         [Fact]
@@ -101,6 +124,14 @@ namespace PriroTia.Tests
             Assert.Equal(new List<string> { "*" }, sa.FieldValues);
             Assert.Equal("t", sa.TableName);
             Assert.False(sa.IsAggregateFunction);
+
+            sa.Analysis("select a/b, a-b from t where x >= 1 and y <= a-2 and z <> 3 and k > 4");
+            Assert.False(sa.HasError);
+            Assert.Equal(new List<string> { "a/b", "a-b" }, sa.FieldValues);
+            seen.Clear();
+            for (w = sa.WhereObject; w != null; w = w.NextWhere)
+                seen.Add(w.LeftValue + " " + w.Operater + " " + w.RightValue);
+            Assert.Equal(new List<string> { "x BigOrEquare 1", "y SmallOrEquare a-2", "z NotEquare 3", "k BigThan 4" }, seen);
         }
 
         [Fact]

@@ -131,7 +131,11 @@ namespace Json
             }
             else if (value is int || value is double)
             {
-                svalue = value.ToString();
+                svalue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (value is bool)
+            {
+                svalue = (bool)value ? "true" : "false";
             }
             else
             {

@@ -36,6 +36,10 @@ namespace Json
                         data[key] = obj;
                         mark = SqlAnalyzer.readSpecialChar(jsScript, startIndex, out startIndex);
                     }
+                    else if (key.Length == 0 && mark == '}')
+                    {
+                        break;
+                    }
                     else
                     {
                         throw new SqlAnalyzer.SqlGrammerException("");
@@ -92,7 +96,11 @@ namespace Json
             else if (Char.IsDigit(exp[0])
                 || (exp[0] == '-' && exp.Length > 1 && Char.IsDigit(exp[1])))
             {
-                return double.Parse(exp);
+                return double.Parse(exp, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (exp == "true" || exp == "false")
+            {
+                return exp == "true";
             }
             else
             {

@@ -143,6 +143,9 @@ namespace Json {
                             _errMsg = "insert 语句语法错误。无 values 关键字";
                         }
                     }
+                } else {
+                    _hasError = true;
+                    _errMsg = "insert 语句语法错误。无字段列表";
                 }
             } else {
                 _hasError = true;
@@ -201,10 +204,21 @@ namespace Json {
 
                 } else if ( ch == '>' ) {
                     now.Operater = WhereOperater.BigThan;
+                    if ( index < sql.Length && sql[index] == '=' ) {
+                        now.Operater = WhereOperater.BigOrEquare;
+                        index++;
+                    }
                     now.RightValue = readMutilExpValue( sql, index, out index );
                     word = readKeyword( sql, index, out index );
                 } else if ( ch == '<' ) {
                     now.Operater = WhereOperater.SmallThan;
+                    if ( index < sql.Length && sql[index] == '=' ) {
+                        now.Operater = WhereOperater.SmallOrEquare;
+                        index++;
+                    } else if ( index < sql.Length && sql[index] == '>' ) {
+                        now.Operater = WhereOperater.NotEquare;
+                        index++;
+                    }
                     now.RightValue = readMutilExpValue( sql, index, out index );
                     word = readKeyword( sql, index, out index );
                 } else if ( ch == '\0' ) {
@@ -309,7 +323,7 @@ namespace Json {
                 if ( ch == ' ' || ch == '\r' || ch == '\n' || ch == '\t' ) {
                     continue;
                 } else {
-                    if ( ch == '/' ) {
+                    if ( ch == '/' && ( isComment == 1 || index + 1 < sql.Length && sql[index + 1] == '/' ) ) {
                         if ( isComment == 0 ) isComment = 1;
                         else if ( isComment == 1 ) isComment = 2;
                     } else {
@@ -523,8 +537,8 @@ namespace Json {
                         sb.Append( ch );
                     } else {
                         if ( char.IsLetterOrDigit( ch ) || ch == '_' || ch == '.' || ch=='-') {
-                            sb.Append( ch );
                             if ( isComment == 1 && ch == '-' ) break;
+                            sb.Append( ch );
                             isComment = 1;
                         } else {
                             break;
