@@ -37,6 +37,11 @@ namespace Example
             }
 
             NetFileInfo first = netFiles.Find(delegate(NetFileInfo nfi) { return nfi.IsFile; });
+            if (first == null)
+            {
+                Console.WriteLine("该目录下没有文件。");
+                return;
+            }
             string softInfo, fileId, errMsg, normalDownloadUrl, thuderDl, userInfo;
             List<string> vipDownloadUrls;
             string imageUrl = BLL.ParseVerifyImageUrl(BLL.BaseServerUrl + first.LinkUrl, true, out softInfo, out fileId, out errMsg,

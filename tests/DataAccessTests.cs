@@ -34,11 +34,11 @@ namespace PriroTia.Tests
         [Fact]
         public void ReaderToJsonWritesFieldsAndRows()
         {
-            DataAccess.ExcuteRowCount("insert into UserPath(Url, FullPath) values ('/u/1', ?)", DataAccess.CreateParameter("@p", "~\"a\"\n"));
+            DataAccess.ExcuteRowCount("insert into UserPath(Url, FullPath) values ('/u/1', ?)", DataAccess.CreateParameter("@p", "~\\new\"a\"\n"));
             DataAccess.ExcuteRowCount("insert into UserPath(Url) values ('/u/2')");
             JSONObject js = JSONParser.Parse(DataAccess.ExcuteJSON("select Url, FullPath from UserPath order by id"));
             Assert.Equal(new List<object> { "Url", "FullPath" }, js["fields"].ToArray());
-            Assert.Equal("~\"a\"\n", js["data"]["0"]["FullPath"].BaseValue);
+            Assert.Equal("~\\new\"a\"\n", js["data"]["0"]["FullPath"].BaseValue);
             Assert.Null(js["data"]["1"]["FullPath"].BaseValue);
             js = JSONParser.Parse(DataAccess.ReaderToJSON(DataAccess.ExcuteDataReader("select Url from UserPath order by id"), false));
             Assert.Equal("/u/2", js["1"]["Url"].BaseValue);
@@ -78,12 +78,15 @@ namespace PriroTia.Tests
         {
             DataAccess.ExcuteRowCount("create table if not exists Tree (id INTEGER, pid INTEGER, name TEXT)");
             DataAccess.ExcuteRowCount("delete from Tree");
-            DataAccess.ExcuteRowCount("insert into Tree values (1, 0, 'a'), (2, 1, 'b'), (3, 2, 'c'), (4, 1, 'd'), (5, 0, 'e')");
+            DataAccess.ExcuteRowCount("insert into Tree values (1, 0, 'a'), (2, 1, 'b'), (3, 2, 'c'), (4, 1, 'd'), (5, 0, 'e'), (6, 9, 'f'), (7, 6, 'g')");
             Assert.Equal("1,2,4,3", DataAccess.GetSubIds(1, "Tree", "id", "pid"));
             Assert.Equal("3", DataAccess.GetSubIds(3, "Tree", "id", "pid"));
             string sql = DataAccess.GetPTableList(3, "Tree", "id", "pid", "name");
             Assert.Equal("SELECT name FROM Tree WHERE id in (0,1,2,3)", sql);
             Assert.Equal("a", DataAccess.ExecuteScalar(sql + " order by id"));
+            System.Threading.Tasks.Task<string> orphan = System.Threading.Tasks.Task.Run(() => DataAccess.GetPTableList(7, "Tree", "id", "pid", "name"));
+            Assert.True(orphan.Wait(10000));
+            Assert.Equal("SELECT name FROM Tree WHERE id in (0,6,7)", orphan.Result);
         }
     }
 }

@@ -1065,7 +1065,7 @@ namespace PriroTia
         {
             string s = string.Empty;
             int i = source.IndexOf(startTag);
-            if (i > 0)
+            if (i >= 0)
             {
                 int e = i + startTag.Length;
                 int j = source.IndexOf(EndTag, e);
@@ -1082,7 +1082,7 @@ namespace PriroTia
             string s = null;
             int i = source.IndexOf(startTag, startIndex);
             startIndex = source.Length;
-            if (i > 0)
+            if (i >= 0)
             {
                 int e = i + startTag.Length;
                 int j = source.IndexOf(EndTag, e);

@@ -149,7 +149,7 @@ namespace CtfileSite
                 if (user != null)
                 {
                     html += "<span id=\"user_info\">您好 <small>" + HttpUtility.HtmlEncode(user) + "</small></span>\n"
-                        + "<div class=\"download-box download-simple-box \">\n<a href=\"" + Link(fileId) + "\">VIP下载</a> <a href=\"" + Thunder(fileId) + "\">VIP迅雷下载</a></div>\n";
+                        + "<div class=\"download-box download-simple-box \"><a href=\"" + Link(fileId) + "\">VIP下载</a> <a href=\"" + Thunder(fileId) + "\">VIP迅雷下载</a></div>\n";
                 }
                 return Page(html);
             }
@@ -189,7 +189,7 @@ namespace CtfileSite
                         return Page("<div class=\"well well-lg\">用户名、密码或验证码错误。</div>");
                     }
                     return Page(user == null ? "<ul><li><a href=\"/index.php\">登录</a></li></ul>"
-                        : "<ul><li><a href=\"http://home.ctfile.com\" target=\"_blank\">" + HttpUtility.HtmlEncode(user) + "</a></li></ul>");
+                        : "<ul><li><a href=\"http://home.ctfile.com\">" + HttpUtility.HtmlEncode(user) + "</a></li></ul>");
                 case "/iajax.php":
                     if (user == null)
                         return Page("");

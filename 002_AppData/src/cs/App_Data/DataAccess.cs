@@ -159,6 +159,7 @@ namespace PriroTia
                 else
                 {
                     string s = value.ToString();
+                    s = s.Replace("\\", "\\\\");
                     s = s.Replace("\"", "\\\"");
                     s = s.Replace("\r", "\\r");
                     s = s.Replace("\n", "\\n");
@@ -289,6 +290,7 @@ namespace PriroTia
             bool select2 = false;
             do
             {
+                superID = 0;
                 cmd.CommandText = (sql1 + pid);
                 IDataReader reader = cmd.ExecuteReader();
                 if (reader.Read())
