@@ -83,7 +83,7 @@ namespace PriroTia
             StringBuilder json = new StringBuilder();
             int columns = reader.FieldCount;
             DataTable fields = reader.GetSchemaTable();
-            List<string> ss = new List<string>();
+            List<string> fieldNames = new List<string>();
             if (haveFieldsSchema)
             {
                 #region
@@ -93,7 +93,7 @@ namespace PriroTia
                 {
                     string field = fields.Rows[i][0].ToString();
                     field = dealSqlValue2String(field);
-                    ss.Add(field);
+                    fieldNames.Add(field);
                     json.Append(field);
                     if (i < columns - 1)
                     {
@@ -110,7 +110,7 @@ namespace PriroTia
                 {
                     string field = fields.Rows[i][0].ToString();
                     field = dealSqlValue2String(field);
-                    ss.Add(field);
+                    fieldNames.Add(field);
                 }
             }
 
@@ -126,7 +126,7 @@ namespace PriroTia
                 json.Append("{");
                 for (int i = 0; i < columns; i++)
                 {
-                    json.Append(ss[i]);
+                    json.Append(fieldNames[i]);
                     json.Append(": ");
                     json.Append(dealSqlValue2String(reader.GetValue(i)));
                     if (i < columns - 1)
@@ -279,7 +279,6 @@ namespace PriroTia
             List<int> idList = new List<int>(10);
 
             string sql1 = "SELECT " + idField + "," + pidField + " FROM " + tableName + " WHERE " + idField + "=";
-            string sql2 = "SELECT " + pidField + " FROM " + tableName + " WHERE " + idField + "=";
 
             IDbConnection conn = createConn();
             conn.Open();

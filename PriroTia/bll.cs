@@ -72,8 +72,7 @@ namespace PriroTia
         public static void LoadConfig()
         {
             string sql = "SELECT [key], [value] FROM [AppConfig]";
-            IDataReader reader = DataAccess.ExcuteDataReader(sql, new IDataParameter[]{
-                });
+            IDataReader reader = DataAccess.ExcuteDataReader(sql);
 
             while (reader.Read())
             {
@@ -114,7 +113,7 @@ namespace PriroTia
                 }
             }
             reader.Close();
-            _cookie2=@"; bdshare_firstime=1417707433625; Hm_lvt_74590c71164d9fba556697bee04ad65c=1417707434; oth_session=916707; prefer_isp=" + BLL.prefer_isp + "; ";
+            _cookie2 = BaseCookieDownload + "prefer_isp=" + BLL.prefer_isp + "; ";
         }
       
         public static void WriteConfig(string key, string value)
@@ -251,13 +250,12 @@ namespace PriroTia
                 int fileCount = 0;
                 do
                 {
-                    string html = null;
                     //第一次请求，主页内嵌的ajax查询的链接
                     string tempHtml = RequestUrl(url, _cookie);
                     //生成访问ajax的地址
                     string ajaxUrl = ParseAjaxUrl(tempHtml, page);
                     //ajax请求返回json数据
-                    html = RequestUrl(ajaxUrl, _cookie);
+                    string html = RequestUrl(ajaxUrl, _cookie);
                     fileCount += ParseFileInfo(netFiles, html, out totalRecords);
                     if (LoadingEvent != null)
                     {
@@ -348,7 +346,7 @@ namespace PriroTia
             }
             else
             {
-                cacheName = "./cache/none.txt";
+                cacheName = CacheDir + "none.txt";
             }
             return cacheName;
         }
@@ -401,7 +399,6 @@ namespace PriroTia
             httpWebRequest.Referer = url;
             httpWebRequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.1; WOW64; Trident/4.0; GTB7.5; SLCC2; .NET CLR 2.0.50727; InfoPath.2; .NET CLR 3.5.30729; .NET CLR 3.0.30729; .NET4.0C; .NET4.0E)";
             httpWebRequest.Method = isGet ? "GET" : "POST";
-            httpWebRequest.ServicePoint.Expect100Continue = false;
             if (!isGet)
             {
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
@@ -456,11 +453,11 @@ namespace PriroTia
 
             string cookie = string.Empty;
 
-            string[] dd1 = value.Split(new string[] { "; " }, StringSplitOptions.RemoveEmptyEntries);
-            if (dd1.Length > 0)
+            string[] pairs = value.Split(new string[] { "; " }, StringSplitOptions.RemoveEmptyEntries);
+            if (pairs.Length > 0)
             {
                 //第一个才是session
-                cookie = dd1[0];
+                cookie = pairs[0];
             }
             return cookie;
         }
@@ -468,15 +465,15 @@ namespace PriroTia
         static CookieContainer parseCookie(string cookie, string domain)
         {
             CookieContainer cc = new CookieContainer();
-            string[] dd1 = cookie.Split(new string[] { "; " }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string one in dd1)
+            string[] pairs = cookie.Split(new string[] { "; " }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string one in pairs)
             {
-                string[] dd2 = one.Split(new char[] { '=' }, 2);
-                if (dd2.Length == 2)
+                string[] nameValue = one.Split(new char[] { '=' }, 2);
+                if (nameValue.Length == 2)
                 {
                     try
                     {
-                        Cookie c = new Cookie(dd2[0], dd2[1]);
+                        Cookie c = new Cookie(nameValue[0], nameValue[1]);
                         if (!string.IsNullOrEmpty(domain))
                             c.Domain = domain;
                         cc.Add(c);
@@ -732,17 +729,17 @@ namespace PriroTia
                 p33.Value = nfi.LinkUrl;
                 p44.Value = nfi.FileStrSize;
                 p55.Value = nfi.UpdateStrDate;
-                int rows = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
             }
             conn.Close();
             //更新netFiles的值
             //写入文件时的最小id
-            object count = DataAccess.ExecuteScalar("select min(id) from PathAndFile" + (beforeMaxFileId is DBNull ? "" : " where id>" + beforeMaxFileId));
+            object afterMinFileId = DataAccess.ExecuteScalar("select min(id) from PathAndFile" + (beforeMaxFileId is DBNull ? "" : " where id>" + beforeMaxFileId));
             object afterMaxFileId = DataAccess.ExecuteScalar("select max(id) from PathAndFile");
-            int count2 = (int)afterMaxFileId - (int)count + 1;
-            if (count2 == netFiles.Count)
+            int insertedCount = (int)afterMaxFileId - (int)afterMinFileId + 1;
+            if (insertedCount == netFiles.Count)
             {
-                int minFileId = (int)count;
+                int minFileId = (int)afterMinFileId;
                 foreach (NetFileInfo nfi in netFiles)
                 {
                     nfi.Id = minFileId;
@@ -771,12 +768,12 @@ namespace PriroTia
             {
                 JSONObject o = aaData[i.ToString()];
                 string href = o["1"].ToString();
-                string o1;
-                string o2 = o["2"].ToString();
-                string o3 = o["3"].ToString();
+                string linkUrl;
+                string strSize = o["2"].ToString();
+                string strModify = o["3"].ToString();
                 href = href.Replace("&amp;", "&");
-                string fileName = BLL.ParseFileName(href, out o1);
-                NetFileInfo netFile = new NetFileInfo(fileName, o1, o2, o3);
+                string fileName = BLL.ParseFileName(href, out linkUrl);
+                NetFileInfo netFile = new NetFileInfo(fileName, linkUrl, strSize, strModify);
                 netFiles.Add(netFile);
                 if (netFile.IsFile)
                 {
@@ -808,7 +805,7 @@ namespace PriroTia
             return arr;
         }
 
-        static int ReloadFromJson111(string json, ListView listView1, out int iTotalRecords)
+        static int ReloadFromJson(string json, ListView listView1, out int iTotalRecords)
         {
             json = json.Replace("\\/", "/");
             json = json.Replace("\\u", "\\\\u");
@@ -822,14 +819,14 @@ namespace PriroTia
                 JSONObject o = aaData[i.ToString()];
                 ListViewItem item = new ListViewItem();
                 string href = o["1"].ToString();
-                string o1;
-                string o2 = o["2"].ToString();
-                string o3 = o["3"].ToString();
+                string linkUrl;
+                string strSize = o["2"].ToString();
+                string strModify = o["3"].ToString();
                 href = Regex.Unescape(href);
                 href = href.Replace("&amp;", "&");
-                string fileName = BLL.ParseFileName(href, out o1);
+                string fileName = BLL.ParseFileName(href, out linkUrl);
                 string fileExtName = "";
-                if (o1.StartsWith("/u/"))
+                if (linkUrl.StartsWith("/u/"))
                 {
                     item.ImageIndex = 0;
                     fileExtName = "文件夹";
@@ -916,13 +913,13 @@ namespace PriroTia
                             break;
                     }
                 }
-                o2 = Regex.Unescape(o2);
-                o3 = Regex.Unescape(o3);
+                strSize = Regex.Unescape(strSize);
+                strModify = Regex.Unescape(strModify);
                 item.Text = fileName;
                 item.ToolTipText = fileName;
-                item.Tag = o1;
-                item.SubItems.Add(o2);
-                item.SubItems.Add(o3);
+                item.Tag = linkUrl;
+                item.SubItems.Add(strSize);
+                item.SubItems.Add(strModify);
                 item.SubItems.Add(fileExtName);
                 items.Add(item);
             }
@@ -966,10 +963,10 @@ namespace PriroTia
         /// <param name="fileId"></param>
         /// <param name="errMsg">获得不到验证码时的提示信息（如：20分钟只能免费下载1个文件）</param>
         /// <param name="normalDownloadUrl">正常下载地址</param>
-        /// <param name="thuderDl">thunder地址</param>
+        /// <param name="thunderDl">thunder地址</param>
         /// <param name="vipDownloadUrls">vip地址列表</param>
         /// <returns></returns>
-        public static string ParseVerifyImageUrl(string url, bool isRequestAd, out string softInfo, out string fileId, out string errMsg, out string normalDownloadUrl, out string thuderDl, out string userInfo, out List<string> vipDownloadUrls)
+        public static string ParseVerifyImageUrl(string url, bool isRequestAd, out string softInfo, out string fileId, out string errMsg, out string normalDownloadUrl, out string thunderDl, out string userInfo, out List<string> vipDownloadUrls)
         {
             string cookies = BLL.strLoginCookies;
             string unique_id = FindStr(url, "/i/", "/");
@@ -991,12 +988,12 @@ namespace PriroTia
             normalDownloadUrl = Encoding.UTF8.GetString(Convert.FromBase64String(normalDownloadUrl));
 
             // 匹配迅雷地址
-            thuderDl = FindStr(html, "<a class=\"thunder\" href=\"", "\"");
+            thunderDl = FindStr(html, "<a class=\"thunder\" href=\"", "\"");
 
 
             if (isRequestAd)
             {
-                string adHtml = RequestUrl("http://down.ctfile.com/advview2013.php?ad_pos=0", _cookie + _cookie2);
+                RequestUrl(BaseServerUrl + "/advview2013.php?ad_pos=0", _cookie + _cookie2);
             }
             if (!string.IsNullOrEmpty(verifyImageUrl))
             {
@@ -1118,26 +1115,26 @@ namespace PriroTia
         /// <param name="fileId"></param>
         /// <param name="verifyCode">验证码</param>
         /// <param name="normalDownloadUrl">正常下载</param>
-        /// <param name="thuderDl">thunder下载</param>
-        public static void ParseFileDlUrl(string fileId, string verifyCode, out string normalDownloadUrl, out string thuderDl)
+        /// <param name="thunderDl">thunder下载</param>
+        public static void ParseFileDlUrl(string fileId, string verifyCode, out string normalDownloadUrl, out string thunderDl)
         {
             string postData = "file_id=" + fileId + "&randcode=" + verifyCode;
             string cookies = _cookie + _cookie2;
-            string regainContent = RequestUrl("http://down.ctfile.com/guest_loginV2.php", cookies, false, postData);
+            string regainContent = RequestUrl(BaseServerUrl + "/guest_loginV2.php", cookies, false, postData);
 
             normalDownloadUrl = FindStr(regainContent, "<a class=\"local\" href=\"", "\"");
             normalDownloadUrl = Encoding.UTF8.GetString(Convert.FromBase64String(normalDownloadUrl));
-            thuderDl = FindStr(regainContent, "thunderHref=\"", "\"");
+            thunderDl = FindStr(regainContent, "thunderHref=\"", "\"");
             string serverListArea;
             if (string.IsNullOrEmpty(normalDownloadUrl))
             {
                 serverListArea = FindStr(regainContent, "<div id=\"free_downlinks\"", "</div>");
                 normalDownloadUrl = FindStr(serverListArea, "<a href=\"", "\"");
             }
-            if (string.IsNullOrEmpty(thuderDl))
+            if (string.IsNullOrEmpty(thunderDl))
             {
                 serverListArea = FindStr(regainContent, "id=\"free_down_link\"", "</div>");
-                thuderDl = FindStr(serverListArea, "<a href=\"", "\"");
+                thunderDl = FindStr(serverListArea, "<a href=\"", "\"");
             }
         }
 
@@ -1147,7 +1144,7 @@ namespace PriroTia
             userGroup = string.Empty;
             oneFileSize = string.Empty;
             leftDate = string.Empty;
-            string url = "http://down.ctfile.com/index.php";
+            string url = BaseServerUrl + "/index.php";
             string html = requestUrl(url, LoginCookies, null, true, null, 0);
             string data = FindStr(html, "<a href=\"http://home.ctfile.com\"", "</li>");
             data = FindStr(data, ">", "</a>");
@@ -1170,7 +1167,7 @@ namespace PriroTia
 
         public static Image GetLoginVerifyCode()
         {
-            string url = "http://down.ctfile.com/randcodeV2_login.php?r=000";
+            string url = BaseServerUrl + "/randcodeV2_login.php?r=000";
             Image image = DownloadImage(url, LoginCookies);
             return image;
         }
@@ -1186,7 +1183,7 @@ namespace PriroTia
         //返回请求页面所返回的html
         public static string LoginAccount(string username, string password, string vcode, bool isremember)
         {
-            string url = "http://down.ctfile.com/index.php";
+            string url = BaseServerUrl + "/index.php";
             string postData = "item=account&action=login&task=login&ref=&username=" + HttpUtility.UrlEncode(username, encoding)
                 + "&password=" + HttpUtility.UrlEncode(password, encoding)
                 + "&randcodeV2=" + HttpUtility.UrlEncode(vcode, encoding);

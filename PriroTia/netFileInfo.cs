@@ -8,9 +8,9 @@ namespace PriroTia
             this.href = href;
             this.strSize = strSize;
             this.strUpdate = strUpdate;
-            this.isFileOrDir = !href.StartsWith("/u/");
+            this.isFile = !href.StartsWith("/u/");
             int index = fileName.LastIndexOf('.');
-            this.fileExtName = !isFileOrDir ? "文件夹" : index >= 0 ? fileName.Substring(index).ToLower() : "";
+            this.fileExtName = !isFile ? "文件夹" : index >= 0 ? fileName.Substring(index).ToLower() : "";
         }
 
         int id = -1; //数据库中的id
@@ -39,7 +39,7 @@ namespace PriroTia
             get { return fileName; }
             set { fileName = value; }
         }
-        bool isFileOrDir;
+        bool isFile;
         /// <summary>
         /// 是文件 或是文件夹
         /// </summary>
@@ -47,7 +47,7 @@ namespace PriroTia
         {
             get
             {
-                return isFileOrDir;
+                return isFile;
             }
         }
         /// <summary>

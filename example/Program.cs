@@ -42,16 +42,16 @@ namespace Example
                 Console.WriteLine("该目录下没有文件。");
                 return;
             }
-            string softInfo, fileId, errMsg, normalDownloadUrl, thuderDl, userInfo;
+            string softInfo, fileId, errMsg, normalDownloadUrl, thunderDl, userInfo;
             List<string> vipDownloadUrls;
             string imageUrl = BLL.ParseVerifyImageUrl(BLL.BaseServerUrl + first.LinkUrl, true, out softInfo, out fileId, out errMsg,
-                out normalDownloadUrl, out thuderDl, out userInfo, out vipDownloadUrls);
+                out normalDownloadUrl, out thunderDl, out userInfo, out vipDownloadUrls);
             Console.WriteLine(softInfo + "：" + errMsg);
             BLL.DownloadImage(imageUrl).Save("vfcode.png", ImageFormat.Png);
             Console.Write("请输入 vfcode.png 中的验证码：");
-            BLL.ParseFileDlUrl(fileId, Console.ReadLine(), out normalDownloadUrl, out thuderDl);
+            BLL.ParseFileDlUrl(fileId, Console.ReadLine(), out normalDownloadUrl, out thunderDl);
             Console.WriteLine("普通下载：" + normalDownloadUrl);
-            Console.WriteLine("迅雷下载：" + thuderDl);
+            Console.WriteLine("迅雷下载：" + thunderDl);
         }
     }
 }
