@@ -478,17 +478,17 @@ namespace Json {
         }
 
         public static string readExpValue( string sql, int startIndex, out int endIndex ) {
-            bool isAggragate;
-            return readExpValue( sql, startIndex, out endIndex, out isAggragate );
+            bool isAggregate;
+            return readExpValue( sql, startIndex, out endIndex, out isAggregate );
         }
 
         public static string readExpValue( string sql, int startIndex, out int endIndex, out bool isAggregate ) {
             //最外面的括号数目
             int bracketNum = 0;
             //开始使用单引号标识
-            bool isSql = false;
+            bool isSingleQuoted = false;
             //0.无  1.start 
-            int isComment = 0;
+            int isBegin = 0;
             StringBuilder sb = new StringBuilder();
             int index = startIndex;
             for ( ; index < sql.Length; index++ ) {
@@ -505,27 +505,27 @@ namespace Json {
                 }
 
                 if ( ch == ' ' || ch == '\r' || ch == '\n' || ch == '\t' ) {
-                    if ( isComment == 0 ) {
+                    if ( isBegin == 0 ) {
                         continue;
-                    } else if ( isComment == 1 ) {
-                        if ( isSql ) {
+                    } else if ( isBegin == 1 ) {
+                        if ( isSingleQuoted ) {
                             sb.Append( ch );
                         } else {
                             break;
                         }
                     }
                 } else if ( ch == '\'' ) {
-                    if ( isComment == 0 ) {
+                    if ( isBegin == 0 ) {
                         sb.Append( ch );
-                        isSql = true;
-                        isComment = 1;
-                    } else if ( isComment == 1 ) {
+                        isSingleQuoted = true;
+                        isBegin = 1;
+                    } else if ( isBegin == 1 ) {
                         if ( index + 1 < sql.Length && sql[index + 1] == '\'' ) {
                             sb.Append( "''" );
                             index++;
                         } else {
                             sb.Append( ch );
-                            isComment = 0;
+                            isBegin = 0;
                             break;
                         }
                     }
@@ -533,13 +533,13 @@ namespace Json {
                     sb.Append( ch );
                     bracketNum++;
                 } else {
-                    if ( isSql ) {
+                    if ( isSingleQuoted ) {
                         sb.Append( ch );
                     } else {
                         if ( char.IsLetterOrDigit( ch ) || ch == '_' || ch == '.' || ch=='-') {
-                            if ( isComment == 1 && ch == '-' ) break;
+                            if ( isBegin == 1 && ch == '-' ) break;
                             sb.Append( ch );
-                            isComment = 1;
+                            isBegin = 1;
                         } else {
                             break;
                         }
@@ -550,7 +550,7 @@ namespace Json {
                 throw new SqlGrammerException( "小括号不匹配。" );
             }
             endIndex = index;
-            if ( isSql ) endIndex ++;
+            if ( isSingleQuoted ) endIndex ++;
             string result = sb.ToString();
             isAggregate = checkIsAggregate( result );
             return result;
@@ -560,13 +560,13 @@ namespace Json {
             //最外面的括号数目
             int bracketNum = 0;
             //开始使用单引号标识
-            bool isSql = false;
+            bool isSingleQuoted = false;
             //开始使用双引号标识
-            bool isSql2 = false;
+            bool isDoubleQuoted = false;
             //0.无  1.start 
+            int isBegin = 0;
+            bool hasEscape = false;
             int isComment = 0;
-            bool hasZhuanYi = false;
-            int isHasGang = 0;
             StringBuilder sb = new StringBuilder();
             int index = startIndex;
             for ( ; index < sql.Length; index++ ) {
@@ -581,13 +581,13 @@ namespace Json {
                     }
                     continue;
                 }
-                if ( isHasGang == 2 ) {
-                    if ( ch == '\r' || ch == '\n' ) isHasGang = 0;
+                if ( isComment == 2 ) {
+                    if ( ch == '\r' || ch == '\n' ) isComment = 0;
                     else continue;
                 }
 
 
-                if ( hasZhuanYi ) {
+                if ( hasEscape ) {
                     if ( ch == 'a' ) sb.Append( '\a' );
                     else if ( ch == 't' ) sb.Append( '\t' );
                     else if ( ch == 'r' ) sb.Append( '\r' );
@@ -604,15 +604,15 @@ namespace Json {
                     } else {
                         sb.Append( '\\' ); sb.Append( ch );
                     }
-                    hasZhuanYi = false;
+                    hasEscape = false;
                     continue;
                 }
 
                 if ( ch == ' ' || ch == '\r' || ch == '\n' || ch == '\t' ) {
-                    if ( isComment == 0 ) {
+                    if ( isBegin == 0 ) {
                         continue;
-                    } else if ( isComment == 1 ) {
-                        if ( isSql || isSql2 ) {
+                    } else if ( isBegin == 1 ) {
+                        if ( isSingleQuoted || isDoubleQuoted ) {
                             sb.Append( ch );
                         } else {
                             break;
@@ -622,58 +622,58 @@ namespace Json {
                 }
 
                 if ( ch == '\'' ) {
-                    if ( isComment == 0 ) {
+                    if ( isBegin == 0 ) {
                         sb.Append( ch );
-                        isSql = true;
-                        isComment = 1;
-                    } else if ( isComment == 1 ) {
-                        if ( isSql ) {
+                        isSingleQuoted = true;
+                        isBegin = 1;
+                    } else if ( isBegin == 1 ) {
+                        if ( isSingleQuoted ) {
                             sb.Append( ch );
-                            isComment = 0;
+                            isBegin = 0;
                             break;
                         }
-                        if ( isSql2 ) {
+                        if ( isDoubleQuoted ) {
                             sb.Append( ch );
                         }
                     }
                 } else if ( ch == '\"' ) {
-                    if ( isComment == 0 ) {
+                    if ( isBegin == 0 ) {
                         sb.Append( ch );
-                        isSql2 = true;
-                        isComment = 1;
-                    } else if ( isComment == 1 ) {
-                        if ( isSql2 ) {
+                        isDoubleQuoted = true;
+                        isBegin = 1;
+                    } else if ( isBegin == 1 ) {
+                        if ( isDoubleQuoted ) {
                             sb.Append( ch );
-                            isComment = 0;
+                            isBegin = 0;
                             break;
                         }
-                        if ( isSql ) {
+                        if ( isSingleQuoted ) {
                             sb.Append( ch );
                         }
                     }
                 } else if ( ch == '\\' ) {
-                    if ( isComment == 1 ) {//当前正处于那些字符串中
-                        if ( isSql || isSql2 ) {
-                            hasZhuanYi = true;
+                    if ( isBegin == 1 ) {//当前正处于那些字符串中
+                        if ( isSingleQuoted || isDoubleQuoted ) {
+                            hasEscape = true;
                         }
                     }
                 } else if ( ch == '/' ) {
-                    if ( isComment == 1 ) {
-                        if ( isSql || isSql2 ) {
+                    if ( isBegin == 1 ) {
+                        if ( isSingleQuoted || isDoubleQuoted ) {
                             sb.Append( ch );
                         }
                     } else {
-                        if ( isHasGang == 0 ) isHasGang = 1;
-                        else if ( isHasGang == 1 ) isHasGang = 2;
+                        if ( isComment == 0 ) isComment = 1;
+                        else if ( isComment == 1 ) isComment = 2;
                     }
                 } else {
-                    if ( isSql || isSql2 ) {
+                    if ( isSingleQuoted || isDoubleQuoted ) {
                         sb.Append( ch );
                     } else {
                         if ( char.IsLetterOrDigit( ch ) || ch == '_' || ch == '.' || ch == '-' ) {
                             sb.Append( ch );
-                            if ( isComment == 1 && ch == '-' ) break;
-                            isComment = 1;
+                            if ( isBegin == 1 && ch == '-' ) break;
+                            isBegin = 1;
                         } else {
                             break;
                         }
@@ -684,7 +684,7 @@ namespace Json {
                 throw new SqlGrammerException( "小括号不匹配。" );
             }
             endIndex = index;
-            if ( isSql || isSql2 ) endIndex++;
+            if ( isSingleQuoted || isDoubleQuoted ) endIndex++;
             string result = sb.ToString();
             return result;
         }
